@@ -1,8 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using System.Windows.Forms.Design;
-using System.Windows.Forms;
-using System.Drawing.Design;
 using SimpleParticleEngine;
 using AdvancedParticleEngine;
 

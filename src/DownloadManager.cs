@@ -38,7 +38,7 @@ namespace SyobonAction4
             }
 
             SerializeHandler.serializer = new XmlSerializer(typeof(DownloadContainer));
-            result = SerializeHandler.DeserializeObject<DownloadContainer>(result, resultXML);
+            result = SerializeHandler.DeserializeObject(result, resultXML);
 
             return result;
         }

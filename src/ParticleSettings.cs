@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using System.ComponentModel;
-using System.Windows.Forms.Design;
-using System.Windows.Forms;
-using System.Drawing.Design;
 using SimpleParticleEngine;
 
 namespace SyobonAction4
@@ -28,7 +25,7 @@ namespace SyobonAction4
         public string Name { get; set; }
 
         [Editor("System.Windows.Forms.Design.StringCollectionEditor, System.Design, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a",
-            typeof(System.Drawing.Design.UITypeEditor))]
+            "System.Drawing.Design.UITypeEditor, System.Drawing, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
         public List<string> Textures { get; set; }
         public ParticleType ParticleType { get; set; }
         public bool ChangingColor { get; set; }

@@ -16,7 +16,7 @@ namespace SyobonAction4
     /// <summary>
     /// This is the main type for your game
     /// </summary>
-    public class PlatformerGame : Game
+    public class PlatformerGame : Microsoft.Xna.Framework.Game
     {
         public static string[] levelList = new[] { "firstImpression", "Stage2", "Stage3", "Stage4", "Stage5" };
         public static Random randomize = new Random();
@@ -384,19 +384,19 @@ namespace SyobonAction4
                 if (!wasContinuePressed && isContinuePressed)
                 {
                     // Reaching the exit in any active status, or pressing continue once the race
-                    // is Lost, ends the session and aborts the handler thread.
+                    // is Lost, ends the session and stops the handler thread.
                     if (MPHandler.status == GameServerStatus.Running || MPHandler.status == GameServerStatus.Lost || MPHandler.status == GameServerStatus.Finished)
                     {
                         if (level.ReachedExit)
                         {
                             gamestate = gameState.main_menu;
-                            MPHandler.t.Abort();
+                            MPHandler.stop = true;
                         }
                     }
                     if (MPHandler.status == GameServerStatus.Lost)
                     {
                         gamestate = gameState.main_menu;
-                        MPHandler.t.Abort();
+                        MPHandler.stop = true;
                     }
                     // A dead player respawns only while the race is still Running.
                     if (!level.Player.IsAlive && MPHandler.status == GameServerStatus.Running)
@@ -1027,7 +1027,7 @@ namespace SyobonAction4
             MediaPlayer.Stop();
             gamestate = gameState.download_menu;
             download_Menu = new DownloadMenu(Color.Silver, Color.Gold, hudFont);
-            DownloadContainer tmp = DownloadManager.GetLevels();
+            DownloadContainer tmp = DownloadManager.GetLevels() ?? new DownloadContainer();
             foreach (Download dlvl in tmp.Levels)
             {
                 download_Menu.AddMenuItem(dlvl);

@@ -17,6 +17,7 @@ using Rectangle = Microsoft.Xna.Framework.Rectangle;
 using SyobonAction4;
 using SimpleParticleEngine;
 using AdvancedParticleEngine;
+using CSScriptLibrary;
 #endregion
 namespace SyobonAction4
 {
@@ -939,11 +940,11 @@ namespace SyobonAction4
                     case EventAction.ExecuteScript:
                         if (!ev.Executed)
                         {
-                            dynamic script = CSScriptLibrary.CSScript.LoadCode(ev.ScriptEvent, System.Reflection.Assembly.GetEntryAssembly().Location, System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "Microsoft.Xna.Framework.dll")).CreateObject("*");
+                            dynamic script = CSScriptLibrary.CSScript.LoadCode(ev.ScriptEvent, System.Reflection.Assembly.GetEntryAssembly().Location, System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "MonoGame.Framework.dll")).CreateObject("*");
                             if (script is ScriptClass)
                             {
                                 this.Level.Scripts.Add(script);
-                                script.Initalize(this.level, o);
+                                script.Initalize(this.level);
                                 ev.Executed = true;
                             }
                         }
@@ -1062,6 +1063,7 @@ namespace SyobonAction4
                             Gem spawningObject = new Gem(this.level, new Vector2(ev.TileX * 30, ev.TileY * 30), this.Level.Content.Load<Texture2D>(ev.Object), true, false);
                             spawningObject.tileX = ev.TileX;
                             spawningObject.tileY = ev.TileY;
+                            level.gems.Add(spawningObject);
                         }
                         break;
                     #endregion
@@ -1104,7 +1106,7 @@ namespace SyobonAction4
                         {
                             if (String.Format("@gem:{0}", gem.Name).Equals(ev.Object))
                             {
-                                gem.Deadly = false;
+                                gem.Deadly = true;
                                 break;
                             }
                         }
@@ -1124,7 +1126,7 @@ namespace SyobonAction4
                         {
                             if (String.Format("@gem:{0}", gem.Name).Equals(ev.Object))
                             {
-                                gem.Deadly = true;
+                                gem.Deadly = false;
                                 break;
                             }
                         }
