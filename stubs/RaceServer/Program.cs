@@ -1,8 +1,7 @@
 // Stand-in for the game's race server, for local tests. It is not the real server (which is not
 // ours); it is written from the client's side of the protocol in src/MPHandler.cs.
-// Usage: dotnet run --project stubs/RaceServer -- <port> <token> <players> [bind address]
+// Usage: dotnet run --project stubs/RaceServer -- <port> <token> <players>
 using System;
-using System.Net;
 
 namespace SyobonAction4.Stubs
 {
@@ -10,25 +9,13 @@ namespace SyobonAction4.Stubs
     {
         public static int Main(string[] args)
         {
-            int port;
-            int players;
-            IPAddress address = IPAddress.Loopback;
-            if (args.Length < 3 || args.Length > 4
-                || !int.TryParse(args[0], out port) || port < 0 || port > 65535
-                || !int.TryParse(args[2], out players) || players < 1
-                || (args.Length == 4 && !IPAddress.TryParse(args[3], out address)))
+            if (args.Length != 3)
             {
-                Console.Error.WriteLine("usage: RaceServer <port> <token> <players> [bind address, default 127.0.0.1]");
+                Console.Error.WriteLine("usage: RaceServer <port> <token> <players>");
                 return 2;
             }
 
-            RaceServer server = new RaceServer(port, args[1], players, address);
-            Console.CancelKeyPress += (sender, e) =>
-            {
-                e.Cancel = true;
-                server.Stop();
-            };
-
+            RaceServer server = new RaceServer(int.Parse(args[0]), args[1], int.Parse(args[2]));
             server.Start();
             server.WaitForEnd();
             // give the clients a moment to read GAME_END

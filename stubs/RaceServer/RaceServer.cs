@@ -41,7 +41,6 @@ namespace SyobonAction4.Stubs
         private readonly int requestedPort;
         private readonly string token;
         private readonly int playerCount;
-        private readonly IPAddress address;
         private readonly object sync = new object();
         private readonly List<Player> players = new List<Player>();
         private readonly List<TcpClient> connections = new List<TcpClient>();
@@ -55,22 +54,11 @@ namespace SyobonAction4.Stubs
         /// </summary>
         public int Port { get; private set; }
 
-        /// <summary>
-        /// True after GAME_STARTING was sent.
-        /// </summary>
-        public bool RaceStarted { get { lock (sync) return started; } }
-
         public RaceServer(int port, string token, int players)
-            : this(port, token, players, IPAddress.Loopback)
-        {
-        }
-
-        public RaceServer(int port, string token, int players, IPAddress address)
         {
             requestedPort = port;
             this.token = token;
             playerCount = players;
-            this.address = address ?? IPAddress.Loopback;
         }
 
         /// <summary>
@@ -78,10 +66,10 @@ namespace SyobonAction4.Stubs
         /// </summary>
         public void Start()
         {
-            listener = new TcpListener(address, requestedPort);
+            listener = new TcpListener(IPAddress.Loopback, requestedPort);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            Log("listening on " + address + ":" + Port + ", waiting for " + playerCount + " player(s)");
+            Log("listening on 127.0.0.1:" + Port + ", waiting for " + playerCount + " player(s)");
 
             Thread accept = new Thread(AcceptLoop);
             accept.IsBackground = true;
