@@ -808,6 +808,7 @@ namespace SyobonAction4
 
             if (gamestate == gameState.download_menu)
             {
+                graphics.GraphicsDevice.Clear(Color.Black);
                 download_Menu.Draw(spriteBatch, gameTime, true);
                 base.Draw(gameTime);
             }
