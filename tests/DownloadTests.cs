@@ -82,9 +82,8 @@ namespace SyobonAction4.Tests
                     game.GraphicsDevice.GetBackBufferData(new Rectangle(600, 20, 1, 1), pixel, 0, 1);
                     Assert.Equal(Color.Black, pixel[0]);
 
-                    // Up wraps to the last item of the empty menu; Enter then fails as a download.
+                    // Enter on the empty menu fails as a download.
                     DownloadManager.Message = null;
-                    Tap(game, Keys.Up);
                     Tap(game, Keys.Enter);
                     Assert.Equal("Download failed!", DownloadManager.Message);
 
