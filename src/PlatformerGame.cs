@@ -312,10 +312,10 @@ namespace SyobonAction4
                 // F5 and F6 are checked every frame they are held, not only when pressed.
                 if (keyboardState.IsKeyDown(Keys.F5))
                 {
-                    // Unlike the portal return, this checkpoint uses the player's own row with no
-                    // row offset.
+                    // Like the portal return, this checkpoint uses the row above the player's feet,
+                    // so the restart stands on the floor instead of inside it.
                     level.StartX = (int)level.Player.Position.X / 30;
-                    level.StartY = (int)level.Player.Position.Y / 30;
+                    level.StartY = (int)level.Player.Position.Y / 30 - 1;
                     LevelReaderWriter lvlwriter_tmp = new LevelReaderWriter(level);
                     lvlwriter_tmp.Save(
                         Path.Combine(

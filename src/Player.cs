@@ -1089,6 +1089,8 @@ namespace SyobonAction4
                         {
                             this.level.PortToLevel = true;
                             this.level.PortLevel = ev.Object;
+                            this.level.PortLevelPosX = ev.TileX;
+                            this.level.PortLevelPosY = ev.TileY;
                         }
                         break;
                     #endregion
