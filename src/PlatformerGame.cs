@@ -360,7 +360,10 @@ namespace SyobonAction4
                         if (String.IsNullOrEmpty(level_loaded))
                             LoadNextLevel();
                         else
-                            { Arguments = null; SwitchMainMenu(); }
+                        {
+                            Arguments = null;
+                            SwitchMainMenu();
+                        }
                     }
                 }
                 // wasContinuePressed is shared by every state, so a key that switches state still
