@@ -17,6 +17,10 @@ namespace SyobonAction4.Tests
         public static PlatformerGame Start(params string[] args)
         {
             Hold();
+            // The last game's undisposed sound buffers are finalized now, before this game's
+            // OpenAL context hands out their buffer names again.
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
             Directory.CreateDirectory(LevelFolder);
             PlatformerGame game = new PlatformerGame();
             game.Arguments = args;
