@@ -24,9 +24,5 @@ namespace Syobon_NetLib
         /// Vertical position in level pixels.
         /// </summary>
         public double PosY { get; set; }
-
-        public PlayerPosition()
-        {
-        }
     }
 }

@@ -87,7 +87,7 @@ namespace AdvancedParticleEngine
         /// </summary>
         public void Initialize()
         {
-            this.particles = new Particle[Math.Max(0, this.howManyEffects) * this.maxParticles];
+            this.particles = new Particle[this.howManyEffects * this.maxParticles];
             for (int i = 0; i < this.particles.Length; i++)
             {
                 this.particles[i] = new Particle();

@@ -3,7 +3,6 @@
 using Syobon_NetLib;
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -17,87 +16,60 @@ namespace SyobonAction4.Stubs
     /// </summary>
     public class RaceServer
     {
-        /// <summary>
-        /// Character written between "POSITIONS:" and the XML; the client skips it.
-        /// </summary>
-        public const char Separator = ' ';
-
-        /// <summary>
-        /// Milliseconds between two POSITIONS lines.
-        /// </summary>
-        public const int PositionInterval = 200;
-
         private class Player
         {
             public TcpClient Client;
             public NetworkStream Stream;
-            public int ID;
-            public bool Joined;
-            public bool HasPosition;
-            public double PosX;
-            public double PosY;
+            public PlayerPosition Position;
         }
 
-        private readonly int requestedPort;
         private readonly string token;
         private readonly int playerCount;
-        private readonly object sync = new object();
         private readonly List<Player> players = new List<Player>();
-        private readonly List<TcpClient> connections = new List<TcpClient>();
         private readonly ManualResetEvent ended = new ManualResetEvent(false);
         private TcpListener listener;
         private bool started;
-        private bool stopped;
 
         /// <summary>
-        /// Actual bound port once Start has run (port 0 picks a free one).
+        /// The bound port; 0 given to the constructor picks a free one.
         /// </summary>
         public int Port { get; private set; }
 
         public RaceServer(int port, string token, int players)
         {
-            requestedPort = port;
+            Port = port;
             this.token = token;
             playerCount = players;
         }
 
         /// <summary>
-        /// Binds the port and starts accepting players in the background.
+        /// Binds the port and accepts players in the background.
         /// </summary>
         public void Start()
         {
-            listener = new TcpListener(IPAddress.Loopback, requestedPort);
+            listener = new TcpListener(IPAddress.Loopback, Port);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             Log("listening on 127.0.0.1:" + Port + ", waiting for " + playerCount + " player(s)");
-
-            Thread accept = new Thread(AcceptLoop);
-            accept.IsBackground = true;
-            accept.Start();
+            new Thread(AcceptLoop) { IsBackground = true }.Start();
         }
 
         /// <summary>
-        /// Closes the listener and all connections.
+        /// Closes the listener and the players' connections.
         /// </summary>
         public void Stop()
         {
-            lock (sync)
+            listener.Stop();
+            lock (players)
             {
-                if (stopped)
-                    return;
-                stopped = true;
-                foreach (TcpClient c in connections)
-                    c.Close();
-                connections.Clear();
-                players.Clear();
+                foreach (Player p in players)
+                    p.Client.Close();
             }
-            listener?.Stop();
             ended.Set();
-            Log("stopped");
         }
 
         /// <summary>
-        /// Waits until the race has ended (GAME_END sent) or the server was stopped.
+        /// Waits until GAME_END was sent or the server was stopped.
         /// </summary>
         public bool WaitForEnd(int millisecondsTimeout = Timeout.Infinite)
         {
@@ -106,172 +78,121 @@ namespace SyobonAction4.Stubs
 
         private void AcceptLoop()
         {
-            while (true)
+            try
             {
-                TcpClient client;
-                try
+                while (true)
                 {
-                    client = listener.AcceptTcpClient();
+                    TcpClient client = listener.AcceptTcpClient();
+                    Player player = new Player { Client = client, Stream = client.GetStream() };
+                    new Thread(() => ReadLoop(player)) { IsBackground = true }.Start();
                 }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                lock (sync)
-                {
-                    if (stopped)
-                    {
-                        client.Close();
-                        return;
-                    }
-                    connections.Add(client);
-                }
-                client.NoDelay = true;
-                client.SendTimeout = 2000;
-                Player player = new Player { Client = client, Stream = client.GetStream() };
-                Thread reader = new Thread(() => ReadLoop(player));
-                reader.IsBackground = true;
-                reader.Start();
+            }
+            catch (SocketException)
+            {
+                // The listener was stopped.
             }
         }
 
+        /// <summary>
+        /// The first line must be a CONNECTION_REQUEST with the token; then POSITION and GAME_WON.
+        /// </summary>
         private void ReadLoop(Player player)
         {
-            string endpoint = "?";
             try
             {
-                endpoint = player.Client.Client.RemoteEndPoint.ToString();
-                string line;
+                string line = Utils.ReadStream(player.Stream, true);
+                if (line == null || !Join(player, line))
+                {
+                    player.Client.Close();
+                    return;
+                }
                 while ((line = Utils.ReadStream(player.Stream, true)) != null)
                 {
-                    if (!player.Joined)
-                    {
-                        if (!Join(player, line, endpoint))
-                            break;
-                    }
-                    else if (line.StartsWith("POSITION;"))
-                    {
+                    if (line.StartsWith("POSITION;"))
                         SetPosition(player, line);
-                    }
                     else if (line.StartsWith("GAME_WON"))
-                    {
                         Won(player);
-                    }
-                    else
-                    {
-                        Log("player " + player.ID + ": ignored \"" + line + "\"");
-                    }
                 }
             }
             catch (Exception)
             {
+                // The connection was closed.
             }
-
-            lock (sync)
-            {
-                connections.Remove(player.Client);
-                if (players.Remove(player))
-                {
-                    Log("player " + player.ID + " left");
-                    if (started && players.Count == 0)
-                        ended.Set();
-                }
-            }
-            player.Client.Close();
         }
 
-        private bool Join(Player player, string line, string endpoint)
+        private bool Join(Player player, string line)
         {
             Dictionary<string, string> fields = ParseFields(line);
             int id;
             string sentToken;
-            if (!line.StartsWith("CONNECTION_REQUEST;")
-                || !fields.TryGetValue("TOKEN", out sentToken) || sentToken != token
+            if (!line.StartsWith("CONNECTION_REQUEST;") || !fields.TryGetValue("TOKEN", out sentToken) || sentToken != token
                 || !fields.ContainsKey("ID") || !int.TryParse(fields["ID"], out id))
             {
-                Log(endpoint + " rejected: \"" + line + "\"");
+                Log("rejected: \"" + line + "\"");
                 return false;
             }
-
-            lock (sync)
+            lock (players)
             {
-                if (started || stopped)
-                {
-                    Log(endpoint + " rejected: race already started");
+                if (started)
                     return false;
-                }
-
-                player.ID = id;
-                player.Joined = true;
+                player.Position = new PlayerPosition { ID = id, Name = id.ToString() };
                 players.Add(player);
-                Log("player " + id + " joined from " + endpoint + " (" + players.Count + "/" + playerCount + ")");
-
+                Log("player " + id + " joined (" + players.Count + "/" + playerCount + ")");
                 if (players.Count == playerCount)
                 {
                     started = true;
-                    Log("GAME_STARTING");
                     SendToAll("GAME_STARTING\r\n");
-
-                    Thread broadcast = new Thread(BroadcastLoop);
-                    broadcast.IsBackground = true;
-                    broadcast.Start();
+                    new Thread(BroadcastLoop) { IsBackground = true }.Start();
                 }
             }
             return true;
         }
 
+        /// <summary>
+        /// Keeps the last X and Y; the client writes them with its current culture.
+        /// </summary>
         private void SetPosition(Player player, string line)
         {
             Dictionary<string, string> fields = ParseFields(line);
-            string text;
             double value;
-            lock (sync)
+            lock (players)
             {
-                // the client writes the numbers with its current culture
-                if (fields.TryGetValue("X", out text) && double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out value))
-                {
-                    player.PosX = value;
-                    player.HasPosition = true;
-                }
-                if (fields.TryGetValue("Y", out text) && double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out value))
-                {
-                    player.PosY = value;
-                }
+                if (fields.ContainsKey("X") && double.TryParse(fields["X"], out value))
+                    player.Position.PosX = value;
+                if (fields.ContainsKey("Y") && double.TryParse(fields["Y"], out value))
+                    player.Position.PosY = value;
             }
         }
 
         private void Won(Player player)
         {
-            lock (sync)
+            lock (players)
             {
-                if (!started || ended.WaitOne(0))
+                if (ended.WaitOne(0))
                     return;
-                Log("player " + player.ID + " won, GAME_END");
+                Log("player " + player.Position.ID + " won");
                 SendToAll("GAME_END\r\n");
                 ended.Set();
             }
         }
 
+        /// <summary>
+        /// "POSITIONS:", one separator character and the list as one line of XML.
+        /// </summary>
         private void BroadcastLoop()
         {
-            while (!ended.WaitOne(PositionInterval))
+            while (!ended.WaitOne(200))
             {
-                lock (sync)
+                lock (players)
                 {
-                    List<PlayerPosition> list = new List<PlayerPosition>();
-                    foreach (Player p in players)
-                    {
-                        if (p.HasPosition)
-                            list.Add(new PlayerPosition { ID = p.ID, Name = p.ID.ToString(), PosX = p.PosX, PosY = p.PosY });
-                    }
-                    SendToAll("POSITIONS:" + Separator + Syobon_NetLib.XmlSerializer.Serialize(list) + "\r\n");
+                    List<PlayerPosition> list = players.ConvertAll(p => p.Position);
+                    SendToAll("POSITIONS: " + Syobon_NetLib.XmlSerializer.Serialize(list) + "\r\n");
                 }
             }
         }
 
         /// <summary>
-        /// Call with sync held.
+        /// Call with the players list locked.
         /// </summary>
         private void SendToAll(string message)
         {
@@ -284,7 +205,7 @@ namespace SyobonAction4.Stubs
                 }
                 catch (Exception)
                 {
-                    // the reader thread notices the broken connection and removes the player
+                    // A player who left; its reader ends on its own.
                 }
             }
         }
@@ -303,7 +224,7 @@ namespace SyobonAction4.Stubs
 
         private static void Log(string message)
         {
-            Console.WriteLine("[RaceServer " + DateTime.Now.ToString("HH:mm:ss.fff") + "] " + message);
+            Console.WriteLine("[RaceServer] " + message);
         }
     }
 }
