@@ -23,12 +23,9 @@ namespace CSScriptLibrary
         public static Assembly LoadCode(string code, params string[] refAssemblies)
         {
             var paths = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (string path in refAssemblies ?? Array.Empty<string>())
+            foreach (string path in refAssemblies.Where(File.Exists))
             {
-                if (!string.IsNullOrEmpty(path) && File.Exists(path) && !paths.ContainsKey(Path.GetFileName(path)))
-                {
-                    paths[Path.GetFileName(path)] = path;
-                }
+                paths.TryAdd(Path.GetFileName(path), path);
             }
             string tpa = AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES") as string ?? string.Empty;
             foreach (string path in tpa.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))
@@ -61,15 +58,12 @@ namespace CSScriptLibrary
     public static class CSScriptExtensions
     {
         /// <summary>
-        /// Creates an instance with its parameterless constructor: "*" takes the first public, non-abstract
-        /// class of the assembly; any other name is a type's full name, or else its simple name.
+        /// Creates an instance with its parameterless constructor of the first public, non-abstract class
+        /// of the assembly; the game passes "*" as the type name.
         /// </summary>
         public static object CreateObject(this Assembly assembly, string typeName)
         {
-            Type[] types = assembly.GetExportedTypes();
-            Type type = typeName == "*"
-                ? types.FirstOrDefault(t => t.IsClass && !t.IsAbstract)
-                : assembly.GetType(typeName) ?? types.FirstOrDefault(t => t.Name == typeName);
+            Type type = assembly.GetExportedTypes().FirstOrDefault(t => t.IsClass && !t.IsAbstract);
             if (type == null)
             {
                 throw new TypeLoadException("Type '" + typeName + "' was not found in " + assembly.FullName + ".");
