@@ -29,7 +29,7 @@ namespace Syobon_NetLib
         Connected = RUNNING,
 
         /// <summary>
-        /// The server sent GAME_END: somebody else won.
+        /// The server sent GAME_END: somebody else won; also set when the connection fails.
         /// </summary>
         END = 4,
         Lost = END,

@@ -1446,11 +1446,15 @@ namespace SyobonAction4
 
         }
 
+        /// <summary>
+        /// The ring drawn for the other players, created on first use.
+        /// </summary>
+        private Texture2D mpPlayerTexture;
+
         public void DrawMPPlayer(PlayerPosition pos, SpriteBatch spriteBatch)
         {
-            // A radius of 12 gives a 26 by 26 ring texture, and a new texture is created on every
-            // call.
-            Texture2D tx = CreateCircle(12, spriteBatch);
+            // A radius of 12 gives a 26 by 26 ring texture, created once for this level.
+            Texture2D tx = mpPlayerTexture ??= CreateCircle(12, spriteBatch);
             spriteBatch.Draw(tx,
                 new Vector2((float)pos.PosX - 18, (float)pos.PosY - 25),
                 Color.Red);

@@ -39,6 +39,9 @@ namespace SyobonAction4
             clientStream = c.GetStream();
 
             Positions = new List<PlayerPosition>();
+            // The last race left these set.
+            stop = false;
+            send = false;
 
             status = GameServerStatus.READY;
             // start thread
@@ -58,7 +61,7 @@ namespace SyobonAction4
                 while (!stop)
                 {
                     String ReadString = Utils.ReadStream(clientStream, false);
-                    sendDelayCount = (sendDelayCount++ % 50);
+                    sendDelayCount = (sendDelayCount + 1) % 50;
 
                     // sent connection
                     if (status == GameServerStatus.READY)
@@ -94,6 +97,7 @@ namespace SyobonAction4
                         if (send)
                         {
                             stop = true;
+                            break;
                         }
 
                         byte[] buffer = Encoding.ASCII.GetBytes("GAME_WON\r\n");
@@ -151,6 +155,10 @@ namespace SyobonAction4
             }
             catch (Exception)
             {
+                // The connection failed: the race ends as lost, so the game shows it and continue
+                // returns to the main menu.
+                status = GameServerStatus.END;
+                c.Close();
             }
         }
     }

@@ -271,12 +271,12 @@ namespace SyobonAction4
                     MPHandler.Deaths = 3 - PlayerLifes;
                 MPHandler.Score = Level.Score;
                 level.Update(gameTime, keyboardState, gamePadState, touchState, accelerometerState, Window.CurrentOrientation);
-                // Multiplayer portals load a file path straight through LoadLevel and push
-                // nothing, so there is no return to the parent level.
-                if (level.PortToLevel)
+                // Multiplayer portals load the named level and push nothing, so a return portal,
+                // whose target is empty, has no parent level to go back to and does nothing.
+                if (level.PortToLevel && !string.IsNullOrWhiteSpace(level.PortLevel))
                 {
                     level_loaded = level.PortLevel;
-                    LoadLevel(level.PortLevel);
+                    LoadContentLevel(level.PortLevel);
                 }
                 if (level.Player.Rumble) level.Player.Rumble = false;
                 base.Update(gameTime);
