@@ -21,8 +21,8 @@ namespace SyobonAction4
             Vector2 direction = Center - v;
             float distanceSquared = direction.LengthSquared();
 
-            return (  (distanceSquared > 0)
-                   && (distanceSquared < Radius * Radius));
+            // A centre inside the rectangle gives a distance of zero, which intersects too.
+            return distanceSquared < Radius * Radius;
         }
     }
 }

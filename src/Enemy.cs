@@ -175,6 +175,11 @@ namespace SyobonAction4
                 sprite.PlayAnimation(idleAnimation);
             }
 
+            // Without a sprite set or a content manager there is no animation to size the hitbox
+            // from, so localBounds stays as it is.
+            if (idleAnimation == null)
+                return;
+
             // The hitbox is FrameWidth - 5 square, centred horizontally and aligned to the frame
             // bottom. A 30x30 frame gives left 2, top 5, size 25.
             int width = (int)(idleAnimation.FrameWidth - 5);

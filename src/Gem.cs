@@ -93,11 +93,11 @@ namespace SyobonAction4 {
 
         #endregion
         /// <summary>
-        /// Loads the texture and sound at once through Level.Content, reading TextureName and
-        /// CollectedSoundName as they are at this point.
+        /// Loads the coin texture and the collected sound at once through Level.Content.
         /// </summary>
         public Gem(Level level, Vector2 position, bool nobounce = true, bool deadly = false) {
             this.Event = new List<Event>();
+            this.TextureName = "Sprites/Coin";
             this.CollectedSoundName = "Sounds/coin";
             this.Level = level;
             this.basePosition = position;
@@ -192,6 +192,7 @@ namespace SyobonAction4 {
                 CollectedSoundName = this.CollectedSoundName,
                 Deadly = this.Deadly,
                 Event = this.Event,
+                PointValue = this.PointValue,
                 NoBounce = this.NoBounce,
                 Visible = this.Visible,
                 tileX = cellX,

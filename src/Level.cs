@@ -372,6 +372,9 @@ namespace SyobonAction4
             Explosions = new List<ExplosionParticleSystem>();
             Smoke = new List<ExplosionSmokeParticleSystem>();
             shootMan = new ShootingManager();
+            // The defaults of the other constructors, for levels without a Sounds section.
+            LevelSound = "Sounds/field";
+            ExitReachedSound = "Sounds/gameover";
         }
 
         public Level(int w, int h)

@@ -224,8 +224,11 @@ namespace SyobonAction4
                     else if (string.IsNullOrWhiteSpace(level.PortLevel))
                     {
                         // An empty PortLevel means return to the parent level; Pop throws
-                        // InvalidOperationException if no portal was entered first.
+                        // InvalidOperationException if no portal was entered first. The sub-level
+                        // is unloaded and the parent's music plays again.
+                        level.Dispose();
                         level = port_stack.Pop();
+                        level.LoadSounds();
                         level_loaded = port_lvlname_stack.Pop();
                         // The portal fields are reset so the resumed level does not port again on
                         // the next frame.

@@ -1237,7 +1237,7 @@ namespace SyobonAction4
                         }
                         else
                         {
-                            shootPos = new Vector2((float)ev.TileX * 30, (float)ev.TileY * 30);
+                            firePos = new Vector2((float)ev.TileX * 30, (float)ev.TileY * 30);
                         }
                         SmokePlumeParticleSystem plumpParticle = GetPlumpParticles(ev.Object);
                         if (plumpParticle == null)

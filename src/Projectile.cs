@@ -24,11 +24,10 @@ namespace SyobonAction4 {
             this.Speed = Speed;
             this.IsExplosive = IsExplosive;
             this.IsFriendly = IsFriendly;
-            // This first box is offset by the full texture size, while Update uses half, so the
-            // box only lines up after the first Update.
+            // The box is centred on the drawn sprite, as Update places it.
             this.BoundingBox = new Rectangle((int)
-                Position.X - Texture.Width - 5,
-                (int)Position.Y - Texture.Height - 5,
+                Position.X - Texture.Width/2 - 5,
+                (int)Position.Y - Texture.Height/2 - 5,
                 10,
                 10);
         }

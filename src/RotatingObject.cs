@@ -17,7 +17,7 @@ namespace SyobonAction4 {
         }
         public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType) {
             if (destinationType == typeof(string) && value is RotatingObject) {
-                var t = (TilePosition)value;
+                var t = ((RotatingObject)value).BasePosition;
 
                 return "X:" + Convert.ToString(t.X) + ", Y: " + Convert.ToString(t.Y);
             }

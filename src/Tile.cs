@@ -152,7 +152,7 @@ namespace SyobonAction4
                 ShiftVelocity = this.ShiftVelocity,
                 ShiftX = this.ShiftX,
                 ShiftY = this.ShiftY,
-                Texture = this.Texture,
+                Texture = this.texture,
                 TextureName = this.TextureName,
                 X = this.X,
                 Y = this.Y

@@ -205,6 +205,42 @@ namespace SyobonAction4.Tests
         }
 
         [Fact]
+        public void BecomeFriendlyAndBecomeDeadlySwitchTheNamedGem()
+        {
+            using (PlatformerGame game = Start(LevelPath))
+            {
+                Level level = Level(game);
+                Gem bad = level.gems.Single(g => g.Name == "bad");
+                Event e = new Event();
+                e.EventVectors.Add(new EventVector("@gem:bad", EventAction.BecomeFriendly));
+                level.Player.ExecuteEvent(e, null, new GameTime());
+                Assert.False(bad.Deadly);
+                e.EventVectors[0].EventAction = EventAction.BecomeDeadly;
+                level.Player.ExecuteEvent(e, null, new GameTime());
+                Assert.True(bad.Deadly);
+            }
+        }
+
+        [Fact]
+        public void EditorCopiesKeepAHiddenTilesImageAndTakeSpawnedEnemiesAndARotatingObjectShowsItsPlace()
+        {
+            using (PlatformerGame game = Start(LevelPath))
+            {
+                Level level = Level(game);
+                Tile tile = level.tiles[0, 13];
+                tile.Collision = TileCollision.Hidden;
+                Tile copy = tile.Clone();
+                copy.Collision = TileCollision.Impassable;
+                Assert.NotNull(copy.Texture);
+                // As SpawnEnemy makes it, with no SpriteSet.
+                Enemy spawned = new Enemy(level, new Vector2(360, 180), "Enemie2");
+                Assert.Equal(12, spawned.Clone(12, 6).tileX);
+                RotatingObject fireball = level.RotatingNodes[0].Objects[0];
+                Assert.Equal("X:105, Y: 150", new RotatingObjectConverter().ConvertTo(fireball, typeof(string)));
+            }
+        }
+
+        [Fact]
         public void SavedLevelLoadsBackTheSame()
         {
             using (PlatformerGame game = Start(LevelPath))

@@ -197,6 +197,24 @@ namespace SyobonAction4.Tests
             }
         }
 
+        [Fact]
+        public void ACoinInsideThePlayerIsTakenAndALevelWithoutSoundsReachesItsExit()
+        {
+            using (PlatformerGame game = Start(Path.Combine("Levels", "fx_particles.xml")))
+            {
+                Level level = GameHarness.Level(game);
+                Frames(game, 2);
+                // The coin's circle, 15 pixels in from its position, is centred in the player.
+                Gem coin = new Gem(level, level.Player.BoundingRectangle.Center.ToVector2() - new Vector2(15, 15));
+                level.gems.Add(coin);
+                Frames(game, 1);
+                Assert.DoesNotContain(coin, level.gems);
+                ToExit(level);
+                Frames(game, 2);
+                Assert.True(level.ReachedExit);
+            }
+        }
+
         private static void ToExit(Level level)
         {
             level.Player.Position = level.GetBounds(level.ExitX, level.ExitY).GetBottomCenter();
