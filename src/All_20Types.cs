@@ -291,16 +291,18 @@ namespace SyobonAction4
         /// </summary>
         public static void SerializeObject(object obj, string file)
         {
-            // The caller must set serializer for the object's type first. Any failure is
-            // swallowed, so the caller cannot tell whether the file was written. FileMode.Create
-            // overwrites an existing file.
+            // The caller must set serializer for the object's type first. A failure is thrown to
+            // the caller. FileMode.Create overwrites an existing file.
+            stream = new System.IO.FileStream(file, System.IO.FileMode.Create);
             try
             {
-                stream = new System.IO.FileStream(file, System.IO.FileMode.Create);
                 serializer.Serialize(stream, obj);
+            }
+            finally
+            {
+                // Closes the file whether or not serialising succeeds.
                 stream.Close();
             }
-            catch (Exception) { }
         }
         /// <summary>
         /// Deserializes a Level from an xml file.

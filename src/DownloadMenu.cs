@@ -100,7 +100,7 @@ namespace SyobonAction4
             if (curMenuItem > 0)
                 curMenuItem--;
             else
-                curMenuItem = menuItemCount - 1;
+                curMenuItem = Math.Max(0, menuItemCount - 1);
         }
 
         public int GetSelectedNum()

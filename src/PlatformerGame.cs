@@ -858,10 +858,7 @@ namespace SyobonAction4
         /// </summary>
         public void DrawRectangle(Rectangle rectangle, Color color, SpriteBatch spriteBatch)
         {
-            SetWhiteTexture(spriteBatch);
-
-            WhiteTexture = new Texture2D(spriteBatch.GraphicsDevice, 1, 1);
-            WhiteTexture.SetData(new[] { Color.White }); // so that we can draw whatever color we want on top of it
+            SetWhiteTexture(spriteBatch); // so that we can draw whatever color we want on top of it
             spriteBatch.Draw(WhiteTexture, new Rectangle(rectangle.Left, rectangle.Top, rectangle.Width, 1), color);	// top
             spriteBatch.Draw(WhiteTexture, new Rectangle(rectangle.Left, rectangle.Bottom, rectangle.Width, 1), color);	// bottom
             spriteBatch.Draw(WhiteTexture, new Rectangle(rectangle.Left, rectangle.Top, 1, rectangle.Height), color);		// left

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 using static SyobonAction4.Tests.GameHarness;
@@ -34,6 +36,14 @@ namespace SyobonAction4.Tests
                     Assert.NotNull(level.WhiteTexture);
                     Assert.NotNull(level.Player.WhiteTexture);
                     Assert.NotNull(level.enemies[0].WhiteTexture);
+                    // The game's own outline keeps its one white texture too.
+                    SpriteBatch batch = Get<SpriteBatch>(game, "spriteBatch");
+                    batch.Begin();
+                    game.DrawRectangle(new Rectangle(0, 0, 10, 10), Color.Red, batch);
+                    Texture2D white = game.WhiteTexture;
+                    game.DrawRectangle(new Rectangle(0, 0, 10, 10), Color.Red, batch);
+                    batch.End();
+                    Assert.Same(white, game.WhiteTexture);
 
                     Tap(game, Keys.B);
                     Assert.False(level.DEBUG_MODE);

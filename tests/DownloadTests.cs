@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using SyobonAction4.Stubs;
@@ -82,8 +83,9 @@ namespace SyobonAction4.Tests
                     game.GraphicsDevice.GetBackBufferData(new Rectangle(600, 20, 1, 1), pixel, 0, 1);
                     Assert.Equal(Color.Black, pixel[0]);
 
-                    // Enter on the empty menu fails as a download.
+                    // Up stays in the empty menu; Enter then fails as a download.
                     DownloadManager.Message = null;
+                    Tap(game, Keys.Up);
                     Tap(game, Keys.Enter);
                     Assert.Equal("Download failed!", DownloadManager.Message);
 
@@ -94,6 +96,24 @@ namespace SyobonAction4.Tests
             finally
             {
                 WebRequest.DefaultWebProxy = proxy;
+            }
+        }
+
+        [Fact]
+        public void SavingAnObjectThatCannotBeWrittenThrowsAndClosesTheFile()
+        {
+            SerializeHandler.serializer = new XmlSerializer(typeof(DownloadContainer));
+            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "index.xml");
+            Assert.Throws<DirectoryNotFoundException>(() => SerializeHandler.SerializeObject(new DownloadContainer(), missing));
+            string file = Path.GetTempFileName();
+            try
+            {
+                Assert.Throws<InvalidOperationException>(() => SerializeHandler.SerializeObject(new Download(), file));
+                Assert.False(SerializeHandler.stream.CanWrite);
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 
