@@ -325,7 +325,9 @@ namespace SyobonAction4
                             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                             "tmp.syobonlevel.xml"));
                 }
-                if (keyboardState.IsKeyDown(Keys.F6))
+                // Nothing is loaded until F5, a checkpoint or a portal return has saved the file.
+                if (keyboardState.IsKeyDown(Keys.F6) &&
+                    File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "tmp.syobonlevel.xml")))
                 {
                     LoadLevel(
                         Path.Combine(

@@ -101,6 +101,11 @@ namespace SyobonAction4.Tests
         {
             using (PlatformerGame game = Start(LevelPath))
             {
+                // F6 before anything is saved leaves the level as it is.
+                File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "tmp.syobonlevel.xml"));
+                Level first = Level(game);
+                Press(game, Keys.F6, 1);
+                Assert.Same(first, Level(game));
                 Put(game, 378, 390);
                 Assert.Equal("Checkpoint reached!", Level(game).Message);
                 Press(game, Keys.K, 1);
