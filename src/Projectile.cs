@@ -33,10 +33,10 @@ namespace SyobonAction4 {
         }
 
         public void Update(GameTime gameTime) {
-            float touchedDegree = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
             // At Velocity (0, 600), half a second adds 300 to Speed.Y before Position moves.
-            Speed += Velocity * touchedDegree;
-            Position += Speed * touchedDegree;
+            Speed += Velocity * elapsed;
+            Position += Speed * elapsed;
             this.BoundingBox = new Rectangle(
                 (int)Position.X - Texture.Width/2 - 5,
                 (int)Position.Y - Texture.Height/2 - 5,

@@ -63,9 +63,9 @@ namespace SyobonAction4 {
         public void Draw(GameTime gameTime, SpriteBatch spriteBatch) {
             // Movement advances inside Draw, so the sprite only moves while Draw is called. At
             // Speed 90 and a 1/60 s frame, Angle gains 1.5 degrees.
-            float touchedDegree = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
             // C# % keeps the sign, so a negative Speed leaves Angle between -360 and 0.
-            Angle = (Angle + (Speed * touchedDegree)) % 360;
+            Angle = (Angle + (Speed * elapsed)) % 360;
 
             // Swapping sin and cos for the other direction starts the circle at a different point
             // and runs it the opposite way on screen.
