@@ -24,7 +24,7 @@ namespace SyobonAction4
             {
                 IsShifting = true;
 
-                var ms = (float)gameTime.ElapsedGameTime.TotalSeconds;
+                var elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
                 // A zero horizontal direction selects vertical travel. Otherwise only ShiftX
                 // changes.
                 if (DirectionH == 0)
@@ -34,7 +34,7 @@ namespace SyobonAction4
                         case ElevatorDirectionV.Down:
                             // The enum's integer value gives the sign, and Abs removes any sign
                             // from the speed, so each step follows DirectionV.
-                            ShiftY += ((int)DirectionV * Math.Abs(ms * ShiftVelocity));
+                            ShiftY += ((int)DirectionV * Math.Abs(elapsed * ShiftVelocity));
                             // Y counts 30-pixel tiles. With Y = 4 and StartPos.Y = 150, the
                             // platform turns once ShiftY passes 30. The ShiftY check allows a turn
                             // only on the positive side of the tile.
@@ -44,7 +44,7 @@ namespace SyobonAction4
                             }
                             break;
                         case ElevatorDirectionV.Up:
-                            ShiftY += ((int)DirectionV * Math.Abs(ms * ShiftVelocity));
+                            ShiftY += ((int)DirectionV * Math.Abs(elapsed * ShiftVelocity));
                             // Mirrors the Down check: turns at EndPos.Y, and only while ShiftY is
                             // negative.
                             if (((this.Y * 30) + this.ShiftY) < EndPos.Y && ShiftY < 0)
@@ -59,7 +59,7 @@ namespace SyobonAction4
                     switch (DirectionH)
                     {
                         case ElevatorDirectionH.Right:
-                            ShiftX += ((int)DirectionH * Math.Abs(ms * ShiftVelocity));
+                            ShiftX += ((int)DirectionH * Math.Abs(elapsed * ShiftVelocity));
                             // Same rule on the X axis: Right turns at StartPos.X, Left at
                             // EndPos.X.
                             if (((this.X * 30) + this.ShiftX) > StartPos.X && ShiftX > 0)
@@ -68,7 +68,7 @@ namespace SyobonAction4
                             }
                             break;
                         case ElevatorDirectionH.Left:
-                            ShiftX += ((int)DirectionH * Math.Abs(ms * ShiftVelocity));
+                            ShiftX += ((int)DirectionH * Math.Abs(elapsed * ShiftVelocity));
                             if (((this.X * 30) + this.ShiftX) < EndPos.X && ShiftX < 0)
                             {
                                 this.DirectionH = ElevatorDirectionH.Right;
