@@ -196,7 +196,7 @@ namespace SyobonAction4
             if (Visible)
             {
                 float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
-                int playerTileX = (int)Math.Floor(Position.X / 30f);
+                int centerTileX = (int)Math.Floor(Position.X / 30f);
                 // Width / 2 is integer division before the facing multiplies it; a width of 25
                 // gives 12.
                 float enemyOriginX = Position.X + localBounds.Width / 2 * (int)FaceDirection;
@@ -236,8 +236,8 @@ namespace SyobonAction4
                         // fly into the direction
                         // if something is above or below, switch the fly direction
                         // then position the enemy
-                        if ((MoveSpeed_Y < 0 && Level.GetCollision(playerTileX, enemyTileY - 1) == TileCollision.Impassable)
-                            || (MoveSpeed_Y > 0 && Level.GetCollision(playerTileX, enemyTileY) == TileCollision.Impassable)
+                        if ((MoveSpeed_Y < 0 && Level.GetCollision(centerTileX, enemyTileY - 1) == TileCollision.Impassable)
+                            || (MoveSpeed_Y > 0 && Level.GetCollision(centerTileX, enemyTileY) == TileCollision.Impassable)
                             || (MoveSpeed_Y < 0 && enemyTileY - 1 == EndPosY)
                             || (MoveSpeed_Y > 0 && enemyTileY == StartPosY)
                         )
