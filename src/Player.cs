@@ -1205,7 +1205,7 @@ namespace SyobonAction4
                     #endregion
                     #region Shoot
                     case EventAction.Shoot:
-                        bool left = false, shootRight = false;
+                        bool isExplosive = false, isFriendly = false;
                         char[] delimiterChars = { ';' };
                         Vector2 shootPos;
                         if (!String.IsNullOrWhiteSpace(ev.Object))
@@ -1220,12 +1220,12 @@ namespace SyobonAction4
                             shootPos = new Vector2((float)ev.TileX * 30, (float)ev.TileY * 30);
                         }
                         string[] requireslist = ev.RequiresObject.Split(delimiterChars);
-                        Vector2 shootDir = new Vector2((float)Convert.ToInt32(requireslist[0]), (float)Convert.ToInt32(requireslist[1]));
-                        Vector2 shootRot = new Vector2((float)Convert.ToInt32(requireslist[2]), (float)Convert.ToInt32(requireslist[3]));
+                        Vector2 shootVelocity = new Vector2((float)Convert.ToInt32(requireslist[0]), (float)Convert.ToInt32(requireslist[1]));
+                        Vector2 shootSpeed = new Vector2((float)Convert.ToInt32(requireslist[2]), (float)Convert.ToInt32(requireslist[3]));
                         Texture2D ShootTexture = this.Level.Content.Load<Texture2D>(requireslist[4]);
-                        left = Convert.ToBoolean(requireslist[5]);
-                        shootRight = Convert.ToBoolean(requireslist[6]);
-                        this.level.shootMan.Shoot(shootPos, shootDir, shootRot, ShootTexture, left, shootRight);
+                        isExplosive = Convert.ToBoolean(requireslist[5]);
+                        isFriendly = Convert.ToBoolean(requireslist[6]);
+                        this.level.shootMan.Shoot(shootPos, shootVelocity, shootSpeed, ShootTexture, isExplosive, isFriendly);
                         break;
                     #endregion
                     #region FireParticles
