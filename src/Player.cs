@@ -825,7 +825,7 @@ namespace SyobonAction4
             return null;
         }
 
-        private SmokePlumeParticleSystem GetPlumpParticles(String name)
+        private SmokePlumeParticleSystem GetPlumeParticles(String name)
         {
             foreach (SmokePlumeParticleSystem p in this.level.SmokePlumes)
             {
@@ -1156,8 +1156,8 @@ namespace SyobonAction4
                             SimpleParticleEngine.ParticleEngine simpleParticle = GetSimpleParticleEngine(ev.Object);
                             if (simpleParticle == null)
                             {
-                                SmokePlumeParticleSystem plump = GetPlumpParticles(ev.Object);
-                                if (plump == null)
+                                SmokePlumeParticleSystem plume = GetPlumeParticles(ev.Object);
+                                if (plume == null)
                                 {
                                     ExplosionParticleSystem explosion = GetExplosionParticles(ev.Object);
                                     if (explosion == null)
@@ -1167,7 +1167,7 @@ namespace SyobonAction4
                                     explosionsmoke.IsActive = true;
                                 }
                                 else
-                                    plump.IsActive = true;
+                                    plume.IsActive = true;
                             }
                             else
                             {
@@ -1183,8 +1183,8 @@ namespace SyobonAction4
                             SimpleParticleEngine.ParticleEngine simpleParticle = GetSimpleParticleEngine(ev.Object);
                             if (simpleParticle == null)
                             {
-                                SmokePlumeParticleSystem plump = GetPlumpParticles(ev.Object);
-                                if (plump == null)
+                                SmokePlumeParticleSystem plume = GetPlumeParticles(ev.Object);
+                                if (plume == null)
                                 {
                                     ExplosionParticleSystem explosion = GetExplosionParticles(ev.Object);
                                     if (explosion == null)
@@ -1194,7 +1194,7 @@ namespace SyobonAction4
                                     explosionsmoke.IsActive = false;
                                 }
                                 else
-                                    plump.IsActive = false;
+                                    plume.IsActive = false;
                             }
                             else
                             {
@@ -1239,8 +1239,8 @@ namespace SyobonAction4
                         {
                             firePos = new Vector2((float)ev.TileX * 30, (float)ev.TileY * 30);
                         }
-                        SmokePlumeParticleSystem plumpParticle = GetPlumpParticles(ev.Object);
-                        if (plumpParticle == null)
+                        SmokePlumeParticleSystem plumeParticle = GetPlumeParticles(ev.Object);
+                        if (plumeParticle == null)
                         {
                             ExplosionParticleSystem explosionParticle = GetExplosionParticles(ev.Object);
                             if (explosionParticle != null)
@@ -1252,7 +1252,7 @@ namespace SyobonAction4
                         }
                         else
                         {
-                            plumpParticle.FireAction(firePos);
+                            plumeParticle.FireAction(firePos);
                         }
                         break;
                     #endregion
