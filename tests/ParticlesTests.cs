@@ -57,7 +57,9 @@ namespace SyobonAction4.Tests
                 Assert.False(plume.IsActive);
                 double countdown = plume.TimeUntilAction;
                 Assert.True(level.Explosions[0].IsActive && level.Smoke[0].IsActive);
-                Frames(game, 2);
+                // The explosion takes the player's position before the player moves in a frame,
+                // so the player comes to rest first.
+                Frames(game, 10);
                 Assert.Equal(countdown, plume.TimeUntilAction);
                 Assert.Equal(level.Player.Position - new Vector2(0, 15), level.Explosions[0].Position);
             }
