@@ -505,8 +505,8 @@ namespace SyobonAction4
                     {
                         Rectangle tileBounds = Level.GetBounds(tile);
 
-                        Vector2 deph = RectangleExtensions.GetIntersectionDepth(bounds, tileBounds);
-                        float absDepthX = Math.Abs(deph.X);
+                        Vector2 depth = RectangleExtensions.GetIntersectionDepth(bounds, tileBounds);
+                        float absDepthX = Math.Abs(depth.X);
 
                         if (tile.Collision == TileCollision.Evading)
                         {
@@ -523,7 +523,7 @@ namespace SyobonAction4
                             isOnGround = true;
                             if (IsOnGround)
                             {
-                                this.Position = new Vector2(this.Position.X, this.Position.Y + deph.Y - 3);
+                                this.Position = new Vector2(this.Position.X, this.Position.Y + depth.Y - 3);
 
                                 //Neue Kolision nach PositionsÄnderung
                                 bounds = BoundingRectangle;
