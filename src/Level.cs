@@ -1251,7 +1251,7 @@ namespace SyobonAction4
             // Hits are collected first and removed after the loop because shootMan.projectiles is
             // being enumerated. One projectile can be listed twice, once for an enemy and once for
             // a tile; the second Remove finds nothing.
-            List<Projectile> allProjectiles = new List<Projectile>();
+            List<Projectile> hitProjectiles = new List<Projectile>();
             foreach (Projectile p in shootMan.projectiles)
             {
                 foreach (Enemy e in enemies)
@@ -1267,7 +1267,7 @@ namespace SyobonAction4
                             enemies.Remove(e);
                             e.killSound.Play();
                         }
-                        allProjectiles.Add(p);
+                        hitProjectiles.Add(p);
                         break;
                     }
                 }
@@ -1280,11 +1280,11 @@ namespace SyobonAction4
                 // removed here. The intersection uses the shifted tile bounds.
                 if (GetTile(TileX, TileY) != null && Tilebounds.Intersects(p.BoundingBox))
                 {
-                    allProjectiles.Add(p);
+                    hitProjectiles.Add(p);
                     
                 }
             }
-            foreach (Projectile pro in allProjectiles)
+            foreach (Projectile pro in hitProjectiles)
             {
                 shootMan.projectiles.Remove(pro);
             }
