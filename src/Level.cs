@@ -1074,13 +1074,13 @@ namespace SyobonAction4
                 // s, so each frame takes round(1.67) = 2 seconds off the clock and adds 2 *
                 // PointsPerSecond = 10 points. For example, 120 seconds left drain in about 60
                 // frames and give 600 points.
-                int secondsRemaining =(int) Math.Round(gameTime.ElapsedGameTime.TotalSeconds * 100);
+                int seconds =(int) Math.Round(gameTime.ElapsedGameTime.TotalSeconds * 100);
                 // The cap is the remaining time rounded up, so the last step can take up to a
                 // second more than is left. For example, 0.4 s left subtracts 1 s and still adds 5
                 // points. The clamp at the end of Update brings the negative clock back to zero.
-                secondsRemaining = Math.Min(secondsRemaining, (int)Math.Ceiling(TimeRemaining.TotalSeconds));
-                timeRemaining -= TimeSpan.FromSeconds(secondsRemaining);
-                score += secondsRemaining * PointsPerSecond;
+                seconds = Math.Min(seconds, (int)Math.Ceiling(TimeRemaining.TotalSeconds));
+                timeRemaining -= TimeSpan.FromSeconds(seconds);
+                score += seconds * PointsPerSecond;
             }
             //Normal game execution
             else
