@@ -11,7 +11,7 @@ namespace SyobonAction4
     {
         private static Game currentGame;
         public static int ID;
-        private static TcpClient c;
+        private static TcpClient client;
         private static NetworkStream clientStream;
         public static GameServerStatus status = GameServerStatus.CLOSED;
         public static bool stop = false;
@@ -35,8 +35,8 @@ namespace SyobonAction4
         {
             currentGame = frmMultiPlayer.currentGame;
 
-            c = new TcpClient(currentGame.Server, currentGame.Port);
-            clientStream = c.GetStream();
+            client = new TcpClient(currentGame.Server, currentGame.Port);
+            clientStream = client.GetStream();
 
             Positions = new List<PlayerPosition>();
             // The last race left these set.
@@ -151,14 +151,14 @@ namespace SyobonAction4
                     }
                 }
 
-                c.Close();
+                client.Close();
             }
             catch (Exception)
             {
                 // The connection failed: the race ends as lost, so the game shows it and continue
                 // returns to the main menu.
                 status = GameServerStatus.END;
-                c.Close();
+                client.Close();
             }
         }
     }
