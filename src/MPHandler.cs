@@ -16,7 +16,7 @@ namespace SyobonAction4
         public static GameServerStatus status = GameServerStatus.CLOSED;
         public static bool stop = false;
 
-        public static Thread t;
+        public static Thread thread;
 
         public static double PosX = -1;
         public static double PosY = -1;
@@ -45,9 +45,9 @@ namespace SyobonAction4
 
             status = GameServerStatus.READY;
             // start thread
-            t = new Thread(new ThreadStart(Run));
+            thread = new Thread(new ThreadStart(Run));
 
-            t.Start();
+            thread.Start();
 
         }
 

@@ -200,7 +200,7 @@ namespace SyobonAction4.Tests
 
                     Tap(game, Keys.Space);
                     Assert.Equal("main_menu", State(game));
-                    Assert.True(MPHandler.t.Join(5000));
+                    Assert.True(MPHandler.thread.Join(5000));
                 }
             }
             finally
