@@ -38,7 +38,7 @@ namespace SyobonAction4
                             // Y counts 30-pixel tiles. With Y = 4 and StartPos.Y = 150, the
                             // platform turns once ShiftY passes 30. The ShiftY check allows a turn
                             // only on the positive side of the tile.
-                            if (((this.Y * 30) + this.ShiftY) > StartPos.Y && ShiftY > 0)
+                            if (((this.Y * Tile.Height) + this.ShiftY) > StartPos.Y && ShiftY > 0)
                             {
                                 this.DirectionV = ElevatorDirectionV.Up;
                             }
@@ -47,7 +47,7 @@ namespace SyobonAction4
                             ShiftY += ((int)DirectionV * Math.Abs(elapsed * ShiftVelocity));
                             // Mirrors the Down check: turns at EndPos.Y, and only while ShiftY is
                             // negative.
-                            if (((this.Y * 30) + this.ShiftY) < EndPos.Y && ShiftY < 0)
+                            if (((this.Y * Tile.Height) + this.ShiftY) < EndPos.Y && ShiftY < 0)
                             {
                                 this.DirectionV = ElevatorDirectionV.Down;
                             }
@@ -62,14 +62,14 @@ namespace SyobonAction4
                             ShiftX += ((int)DirectionH * Math.Abs(elapsed * ShiftVelocity));
                             // Same rule on the X axis: Right turns at StartPos.X, Left at
                             // EndPos.X.
-                            if (((this.X * 30) + this.ShiftX) > StartPos.X && ShiftX > 0)
+                            if (((this.X * Tile.Width) + this.ShiftX) > StartPos.X && ShiftX > 0)
                             {
                                 this.DirectionH = ElevatorDirectionH.Left;
                             }
                             break;
                         case ElevatorDirectionH.Left:
                             ShiftX += ((int)DirectionH * Math.Abs(elapsed * ShiftVelocity));
-                            if (((this.X * 30) + this.ShiftX) < EndPos.X && ShiftX < 0)
+                            if (((this.X * Tile.Width) + this.ShiftX) < EndPos.X && ShiftX < 0)
                             {
                                 this.DirectionH = ElevatorDirectionH.Right;
                             }

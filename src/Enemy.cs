@@ -196,17 +196,17 @@ namespace SyobonAction4
             if (Visible)
             {
                 float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
-                int centerTileX = (int)Math.Floor(Position.X / 30f);
+                int centerTileX = (int)Math.Floor(Position.X / Tile.Width);
                 // Width / 2 is integer division before the facing multiplies it; a width of 25
                 // gives 12.
                 float enemyOriginX = Position.X + localBounds.Width / 2 * (int)FaceDirection;
                 // Tiles are 30 pixels. The leading edge is pushed back one tile against the
                 // facing, so the probes below look one tile ahead of it. With a facing of 1, X 100
                 // and width 25: 100 + 12 = 112, floor(112 / 30) = 3, minus 1 gives column 2.
-                int enemyTileX = (int)Math.Floor(enemyOriginX / 30f) - (int)FaceDirection;
+                int enemyTileX = (int)Math.Floor(enemyOriginX / Tile.Width) - (int)FaceDirection;
                 // Position.Y is the feet, so this row holds the ground under the enemy and row - 1
                 // holds its body.
-                int enemyTileY = (int)Math.Floor(Position.Y / 30f);
+                int enemyTileY = (int)Math.Floor(Position.Y / Tile.Height);
 
                 if (FollowsGravity)
                 {
@@ -466,10 +466,10 @@ namespace SyobonAction4
             Rectangle bounds = BoundingRectangle;
             // The minus one after Ceiling keeps an edge lying exactly on a tile border from
             // including the next tile. For example, left 45 and right 90 cover tiles 1 to 2.
-            int leftTile = (int)Math.Floor(bounds.Left / 30f);
-            int rightTile = (int)Math.Ceiling((bounds.Right / 30f)) - 1;
-            int topTile = (int)Math.Floor(bounds.Top / 30f);
-            int bottomTile = (int)Math.Ceiling((bounds.Bottom / 30f)) - 1;
+            int leftTile = (int)Math.Floor((float)bounds.Left / Tile.Width);
+            int rightTile = (int)Math.Ceiling(((float)bounds.Right / Tile.Width)) - 1;
+            int topTile = (int)Math.Floor((float)bounds.Top / Tile.Height);
+            int bottomTile = (int)Math.Ceiling(((float)bounds.Bottom / Tile.Height)) - 1;
 
             // Reset flag to search for ground collision.
             IsOnGround = false;
@@ -541,7 +541,7 @@ namespace SyobonAction4
         {
             // FaceDirection, FollowsGravity, Life, Name, Event, TextureName and the SpriteSet
             // property are not copied and keep their defaults.
-            Enemy e = new Enemy(Level, new Vector2(cellX * 30, cellY * 30), this.SpriteSet, this.editorTexture);
+            Enemy e = new Enemy(Level, new Vector2(cellX * Tile.Width, cellY * Tile.Height), this.SpriteSet, this.editorTexture);
 
             e.tileX = cellX;
             e.tileY = cellY;

@@ -186,7 +186,7 @@ namespace SyobonAction4 {
         /// changes to that list affect both gems.
         /// </summary>
         public Gem Clone(int cellX, int cellY) {
-            return new Gem(Level, new Vector2(cellX * 30, cellY * 30), texture, true, false) {
+            return new Gem(Level, new Vector2(cellX * Tile.Width, cellY * Tile.Height), texture, true, false) {
                 Collectable = this.Collectable,
                 Bounce = this.Bounce,
                 CollectedSoundName = this.CollectedSoundName,

@@ -856,12 +856,11 @@ namespace SyobonAction4
                             case ParticleEmitterPosition.Tile:
                                 {
                                     String[] split = ps.Object.Split(charSeparators);
-                                    // 30 and 15 are a hard-coded cell size and half cell, and they
-                                    // do not follow Tile.Width. Object holds "x;y" (or "x=y") in
-                                    // cells, so "3;4" gives (105, 135). A non-numeric part throws
-                                    // FormatException, and a single part throws
-                                    // IndexOutOfRangeException.
-                                    p.EmitterLocation = new Vector2(30 * Convert.ToInt32(split[0]) + 15, 30 * Convert.ToInt32(split[1]) + 15);
+                                    // Object holds "x;y" (or "x=y") in cells, and the emitter sits
+                                    // 15 pixels into the cell, so "3;4" gives (105, 135). A
+                                    // non-numeric part throws FormatException, and a single part
+                                    // throws IndexOutOfRangeException.
+                                    p.EmitterLocation = new Vector2(Tile.Width * Convert.ToInt32(split[0]) + 15, Tile.Height * Convert.ToInt32(split[1]) + 15);
                                 }
                                 break;
                             case ParticleEmitterPosition.Player:
@@ -923,7 +922,7 @@ namespace SyobonAction4
                             case ParticleEmitterPosition.Tile:
                                 {
                                     String[] split = ps.Object.Split(charSeparators);
-                                    p.Position = new Vector2(30 * Convert.ToInt32(split[0]) + 15, 30 * Convert.ToInt32(split[1]) + 15);
+                                    p.Position = new Vector2(Tile.Width * Convert.ToInt32(split[0]) + 15, Tile.Height * Convert.ToInt32(split[1]) + 15);
                                 }
                                 break;
                             case ParticleEmitterPosition.Player:
@@ -972,7 +971,7 @@ namespace SyobonAction4
                             case ParticleEmitterPosition.Tile:
                                 {
                                     String[] split = ps.Object.Split(charSeparators);
-                                    s.Position = new Vector2(30 * Convert.ToInt32(split[0]) + 15, 30 * Convert.ToInt32(split[1]) + 15);
+                                    s.Position = new Vector2(Tile.Width * Convert.ToInt32(split[0]) + 15, Tile.Height * Convert.ToInt32(split[1]) + 15);
                                 }
                                 break;
                             case ParticleEmitterPosition.Player:
@@ -1021,7 +1020,7 @@ namespace SyobonAction4
                             case ParticleEmitterPosition.Tile:
                                 {
                                     String[] split = ps.Object.Split(charSeparators);
-                                    ex.Position = new Vector2(30 * Convert.ToInt32(split[0]) + 15, 30 * Convert.ToInt32(split[1]) + 15);
+                                    ex.Position = new Vector2(Tile.Width * Convert.ToInt32(split[0]) + 15, Tile.Height * Convert.ToInt32(split[1]) + 15);
                                 }
                                 break;
                             case ParticleEmitterPosition.Player:
@@ -1379,8 +1378,7 @@ namespace SyobonAction4
             for (int i = 0; i < Layers.Count; ++i)
             {
                 // The layers use the camera position from before this frame's ScrollCamera call.
-                // Height * 30 is a hard-coded 30-pixel row height.
-                Layers[i].Draw(spriteBatch, cameraPosition_X, cameraPosition_Y, Height * 30);
+                Layers[i].Draw(spriteBatch, cameraPosition_X, cameraPosition_Y, Height * Tile.Height);
             }
             spriteBatch.End();
             ScrollCamera(spriteBatch.GraphicsDevice.Viewport);

@@ -217,7 +217,7 @@ namespace SyobonAction4
                         {
                             level.StartX = x_port;
                             level.StartY = y_port;
-                            level.Player.Position = new Vector2(level.StartX * 30, level.StartY * 30);
+                            level.Player.Position = new Vector2(level.StartX * Tile.Width, level.StartY * Tile.Height);
                         }
                         wasPorted = true;
                     }
@@ -240,8 +240,8 @@ namespace SyobonAction4
                         // The resumed level is saved as a checkpoint at the player's tile, one row
                         // up; a player at (95, 240) gives StartX 3 and StartY 7.
                         level.LoadFromCheckpoint = true;
-                        level.StartX = (int)level.Player.Position.X / 30;
-                        level.StartY = (int)level.Player.Position.Y / 30 - 1;
+                        level.StartX = (int)level.Player.Position.X / Tile.Width;
+                        level.StartY = (int)level.Player.Position.Y / Tile.Height - 1;
                         // ReloadCurrentLevel reads this same file when LoadFromCheckpoint is set,
                         // so a death after returning restarts here.
                         LevelReaderWriter lvlwriter_tmp = new LevelReaderWriter(level);
@@ -317,8 +317,8 @@ namespace SyobonAction4
                 {
                     // Like the portal return, this checkpoint uses the row above the player's feet,
                     // so the restart stands on the floor instead of inside it.
-                    level.StartX = (int)level.Player.Position.X / 30;
-                    level.StartY = (int)level.Player.Position.Y / 30 - 1;
+                    level.StartX = (int)level.Player.Position.X / Tile.Width;
+                    level.StartY = (int)level.Player.Position.Y / Tile.Height - 1;
                     LevelReaderWriter lvlwriter_tmp = new LevelReaderWriter(level);
                     lvlwriter_tmp.Save(
                         Path.Combine(

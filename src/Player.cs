@@ -483,10 +483,10 @@ namespace SyobonAction4
 		{
 			// Get the player's bounding rectangle and find neighboring tiles.
             Rectangle bounds = BoundingRectangle;
-            int leftTile = (int)Math.Floor((float)bounds.Left / 30);
-            int rightTile = (int)Math.Ceiling(((float)bounds.Right / 30)) - 1;
-            int topTile = (int)Math.Floor((float)bounds.Top / 30);
-            int bottomTile = (int)Math.Ceiling(((float)bounds.Bottom / 30)) - 1;
+            int leftTile = (int)Math.Floor((float)bounds.Left / Tile.Width);
+            int rightTile = (int)Math.Ceiling(((float)bounds.Right / Tile.Width)) - 1;
+            int topTile = (int)Math.Floor((float)bounds.Top / Tile.Height);
+            int bottomTile = (int)Math.Ceiling(((float)bounds.Bottom / Tile.Height)) - 1;
 
             if (rightTile == level.tiles.GetLength(0))
             {
@@ -955,8 +955,8 @@ namespace SyobonAction4
                         if (this.lastCheckPoint != e)
                         {
                             this.level.LoadFromCheckpoint = true;
-                            this.level.StartX = (int)this.level.Player.Position.X / 30;
-                            this.level.StartY = (int)this.level.Player.Position.Y / 30 - 1;
+                            this.level.StartX = (int)this.level.Player.Position.X / Tile.Width;
+                            this.level.StartY = (int)this.level.Player.Position.Y / Tile.Height - 1;
 
                             LevelReaderWriter levelReader = new LevelReaderWriter(this.level);
                             levelReader.Save(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "tmp.syobonlevel.xml"));
@@ -1060,7 +1060,7 @@ namespace SyobonAction4
                     case EventAction.SpawnObject:
                         if (ev.TileX > 0 && ev.TileY > 0)
                         {
-                            Gem spawningObject = new Gem(this.level, new Vector2(ev.TileX * 30, ev.TileY * 30), this.Level.Content.Load<Texture2D>(ev.Object), true, false);
+                            Gem spawningObject = new Gem(this.level, new Vector2(ev.TileX * Tile.Width, ev.TileY * Tile.Height), this.Level.Content.Load<Texture2D>(ev.Object), true, false);
                             spawningObject.tileX = ev.TileX;
                             spawningObject.tileY = ev.TileY;
                             level.gems.Add(spawningObject);
@@ -1071,7 +1071,7 @@ namespace SyobonAction4
                     case EventAction.SpawnEnemy:
                         if (ev.TileX > 0 && ev.TileY > 0 && !String.IsNullOrEmpty(ev.Object))
                         {
-                            Enemy spawningEnemy = new Enemy(this.level, new Vector2(ev.TileX * 30, ev.TileY * 30), ev.Object);
+                            Enemy spawningEnemy = new Enemy(this.level, new Vector2(ev.TileX * Tile.Width, ev.TileY * Tile.Height), ev.Object);
                             level.enemies.Add(spawningEnemy);
                         }
                         break;
@@ -1217,7 +1217,7 @@ namespace SyobonAction4
                         }
                         else
                         {
-                            shootPos = new Vector2((float)ev.TileX * 30, (float)ev.TileY * 30);
+                            shootPos = new Vector2((float)ev.TileX * Tile.Width, (float)ev.TileY * Tile.Height);
                         }
                         string[] requireslist = ev.RequiresObject.Split(delimiterChars);
                         Vector2 shootVelocity = new Vector2((float)Convert.ToInt32(requireslist[0]), (float)Convert.ToInt32(requireslist[1]));
@@ -1237,7 +1237,7 @@ namespace SyobonAction4
                         }
                         else
                         {
-                            firePos = new Vector2((float)ev.TileX * 30, (float)ev.TileY * 30);
+                            firePos = new Vector2((float)ev.TileX * Tile.Width, (float)ev.TileY * Tile.Height);
                         }
                         SmokePlumeParticleSystem plumeParticle = GetPlumeParticles(ev.Object);
                         if (plumeParticle == null)
