@@ -182,11 +182,11 @@ namespace SyobonAction4
 
             // The hitbox is FrameWidth - 5 square, centred horizontally and aligned to the frame
             // bottom. A 30x30 frame gives left 2, top 5, size 25.
-            int width = (int)(idleAnimation.FrameWidth - 5);
-            int left = (int)(idleAnimation.FrameWidth - width) / 2;
+            int width = idleAnimation.FrameWidth - 5;
+            int left = (idleAnimation.FrameWidth - width) / 2;
 
-            int height = (int)idleAnimation.FrameWidth - 5;
-            int top = (int)idleAnimation.FrameHeight - height;
+            int height = idleAnimation.FrameWidth - 5;
+            int top = idleAnimation.FrameHeight - height;
 
             localBounds = new Rectangle(left, top, width, height);
         }

@@ -1270,10 +1270,10 @@ namespace SyobonAction4
                         break;
                     }
                 }
-                int TileX = (int)Math.Floor((float)p.Position.X / (float)Tile.Width);
+                int TileX = (int)Math.Floor(p.Position.X / Tile.Width);
                 // This checks the row above the cell that holds the projectile's position. For
                 // example, with Tile.Height 30, a projectile at Y 130 checks row 3, not row 4.
-                int TileY = ((int)Math.Floor((float)p.Position.Y / (float)Tile.Height) - 1);
+                int TileY = ((int)Math.Floor(p.Position.Y / Tile.Height) - 1);
                 Rectangle Tilebounds = GetBounds(TileX, TileY);
                 // GetTile returns null outside the grid, so a projectile beyond the edges is never
                 // removed here. The intersection uses the shifted tile bounds.
@@ -1714,7 +1714,7 @@ namespace SyobonAction4
         public void WriteText(string msg, int duration)
         {
             Message = msg;
-            MessageDuration = (float)duration;
+            MessageDuration = duration;
         }
 
         public void FireAction()

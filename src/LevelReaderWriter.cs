@@ -193,7 +193,7 @@ namespace SyobonAction4
 
             foreach (string item in toHandle.CollectedItems) {
                 XmlElement i = data.CreateElement("CollectedItem");
-                i.InnerText = Convert.ToString(item);
+                i.InnerText = item;
                 node.AppendChild(i);
             }
 

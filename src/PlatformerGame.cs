@@ -876,7 +876,7 @@ namespace SyobonAction4
             byte g = (byte)randomize.Next(0, 255);
             byte b = (byte)randomize.Next(0, 255);
 
-            return new Color((int)r, (int)g, (int)b);
+            return new Color(r, g, b);
         }
 
         private void DrawHud(GameTime gameTime)

@@ -1217,11 +1217,11 @@ namespace SyobonAction4
                         }
                         else
                         {
-                            shootPos = new Vector2((float)ev.TileX * Tile.Width, (float)ev.TileY * Tile.Height);
+                            shootPos = new Vector2(ev.TileX * Tile.Width, ev.TileY * Tile.Height);
                         }
                         string[] requireslist = ev.RequiresObject.Split(delimiterChars);
-                        Vector2 shootVelocity = new Vector2((float)Convert.ToInt32(requireslist[0]), (float)Convert.ToInt32(requireslist[1]));
-                        Vector2 shootSpeed = new Vector2((float)Convert.ToInt32(requireslist[2]), (float)Convert.ToInt32(requireslist[3]));
+                        Vector2 shootVelocity = new Vector2(Convert.ToInt32(requireslist[0]), Convert.ToInt32(requireslist[1]));
+                        Vector2 shootSpeed = new Vector2(Convert.ToInt32(requireslist[2]), Convert.ToInt32(requireslist[3]));
                         Texture2D ShootTexture = this.Level.Content.Load<Texture2D>(requireslist[4]);
                         isExplosive = Convert.ToBoolean(requireslist[5]);
                         isFriendly = Convert.ToBoolean(requireslist[6]);
@@ -1237,7 +1237,7 @@ namespace SyobonAction4
                         }
                         else
                         {
-                            firePos = new Vector2((float)ev.TileX * Tile.Width, (float)ev.TileY * Tile.Height);
+                            firePos = new Vector2(ev.TileX * Tile.Width, ev.TileY * Tile.Height);
                         }
                         SmokePlumeParticleSystem plumeParticle = GetPlumeParticles(ev.Object);
                         if (plumeParticle == null)
