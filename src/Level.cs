@@ -848,7 +848,7 @@ namespace SyobonAction4
                 if (p.IsActive)
                 {
                     ParticleSettings ps = this.GetParticleSettings(p.Name);
-                    char[] charSeparators = new char[] { Convert.ToChar(";"), Convert.ToChar("=") };
+                    char[] charSeparators = new char[] { ';', '=' };
                     if (ps != null)
                     {
                         switch (ps.EmitterPosition)
@@ -914,7 +914,7 @@ namespace SyobonAction4
                 if (p.IsActive)
                 {
                     AdvancedParticleSettings ps = this.GetAdvancedParticleSettings(p.Name);
-                    char[] charSeparators = new char[] { Convert.ToChar(";"), Convert.ToChar("=") };
+                    char[] charSeparators = new char[] { ';', '=' };
                     if (ps != null)
                     {
                         switch (ps.EmitterPosition)
@@ -963,7 +963,7 @@ namespace SyobonAction4
                 if (s.IsActive)
                 {
                     AdvancedParticleSettings ps = this.GetAdvancedParticleSettings(s.Name);
-                    char[] charSeparators = new char[] { Convert.ToChar(";"), Convert.ToChar("=") };
+                    char[] charSeparators = new char[] { ';', '=' };
                     if (ps != null)
                     {
                         switch (ps.EmitterPosition)
@@ -1012,7 +1012,7 @@ namespace SyobonAction4
                 if (ex.IsActive)
                 {
                     AdvancedParticleSettings ps = this.GetAdvancedParticleSettings(ex.Name);
-                    char[] charSeparators = new char[] { Convert.ToChar(";"), Convert.ToChar("=") };
+                    char[] charSeparators = new char[] { ';', '=' };
                     if (ps != null)
                     {
                         switch (ps.EmitterPosition)
