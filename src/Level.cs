@@ -1719,8 +1719,7 @@ namespace SyobonAction4
 
         public void FireAction()
         {
-            double timeSpan = 0;
-            timeSpan = DateTime.Now.Subtract(shootMan.lastShot).TotalSeconds;
+            double timeSpan = DateTime.Now.Subtract(shootMan.lastShot).TotalSeconds;
             // The half-second cooldown runs on real time from DateTime.Now, whatever GameTime
             // does. Each shot costs 5 points and needs at least 5, so firing never takes score
             // below zero.

@@ -727,9 +727,7 @@ namespace SyobonAction4
                 lvlwriter.Load(Arguments[0]);
             else
             {
-                Stream stream;
-                stream = File.OpenRead(lvl);
-                using (stream)
+                using (Stream stream = File.OpenRead(lvl))
                 {
                     lvlwriter.Load(stream);
                 }
@@ -918,10 +916,8 @@ namespace SyobonAction4
                     , Color.Yellow, true);
             }
 
-            float s = 0.0f;
-        
-            // s is 0, so lives sit at the top, with score 20 pixels down and time 50 pixels down.
-            DrawShadowedString(hudFont, "LIFES: " + PlayerLifes, hudLocation + new Vector2(0.0f, s * 1.2f), Color.Yellow);
+            // Lives sit at the top, with score 20 pixels down and time 50 pixels down.
+            DrawShadowedString(hudFont, "LIFES: " + PlayerLifes, hudLocation, Color.Yellow);
             DrawShadowedString(hudFont, "SCORE: " + Level.Score, hudLocation + new Vector2(0.0f, 20), Color.Yellow);
 
             // Later checks override earlier ones: death beats the exit, and the exit beats the

@@ -1205,7 +1205,6 @@ namespace SyobonAction4
                     #endregion
                     #region Shoot
                     case EventAction.Shoot:
-                        bool isExplosive = false, isFriendly = false;
                         char[] delimiterChars = { ';' };
                         Vector2 shootPos;
                         if (!String.IsNullOrWhiteSpace(ev.Object))
@@ -1223,14 +1222,14 @@ namespace SyobonAction4
                         Vector2 shootVelocity = new Vector2(Convert.ToInt32(requireslist[0]), Convert.ToInt32(requireslist[1]));
                         Vector2 shootSpeed = new Vector2(Convert.ToInt32(requireslist[2]), Convert.ToInt32(requireslist[3]));
                         Texture2D ShootTexture = this.Level.Content.Load<Texture2D>(requireslist[4]);
-                        isExplosive = Convert.ToBoolean(requireslist[5]);
-                        isFriendly = Convert.ToBoolean(requireslist[6]);
+                        bool isExplosive = Convert.ToBoolean(requireslist[5]);
+                        bool isFriendly = Convert.ToBoolean(requireslist[6]);
                         this.level.shootMan.Shoot(shootPos, shootVelocity, shootSpeed, ShootTexture, isExplosive, isFriendly);
                         break;
                     #endregion
                     #region FireParticles
                     case EventAction.FireParticles:
-                        Vector2 firePos = new Vector2();
+                        Vector2 firePos;
                         if (!String.IsNullOrWhiteSpace(ev.Object))
                         {
                             firePos = this.position;
