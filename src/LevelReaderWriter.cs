@@ -357,9 +357,9 @@ namespace SyobonAction4
             deadlyNode.InnerText = Convert.ToString(toAdd.Deadly);
             node.AppendChild(deadlyNode);
 
-            XmlElement invisbleNode = data.CreateElement("Visible");
-            invisbleNode.InnerText = Convert.ToString(toAdd.Visible);
-            node.AppendChild(invisbleNode);
+            XmlElement visibleNode = data.CreateElement("Visible");
+            visibleNode.InnerText = Convert.ToString(toAdd.Visible);
+            node.AppendChild(visibleNode);
 
             XmlElement collectableNode = data.CreateElement("Collectable");
             collectableNode.InnerText = Convert.ToString(toAdd.Collectable);
@@ -447,9 +447,9 @@ namespace SyobonAction4
             followsGravityNode.InnerText = Convert.ToString(toAdd.FollowsGravity);
             node.AppendChild(followsGravityNode);
 
-            XmlElement invisbleNode = data.CreateElement("Visible");
-            invisbleNode.InnerText = Convert.ToString(toAdd.Visible);
-            node.AppendChild(invisbleNode);
+            XmlElement visibleNode = data.CreateElement("Visible");
+            visibleNode.InnerText = Convert.ToString(toAdd.Visible);
+            node.AppendChild(visibleNode);
 
             XmlElement nameNode = data.CreateElement("Name");
             nameNode.InnerText = Convert.ToString(toAdd.Name);
@@ -636,21 +636,21 @@ namespace SyobonAction4
             XmlNode angleNode = data.CreateElement("Angle");
             XmlNode radiusNode = data.CreateElement("Radius");
             XmlNode rotationNode = data.CreateElement("Rotation");
-            XmlElement invisbleNode = data.CreateElement("Visible");
+            XmlElement visibleNode = data.CreateElement("Visible");
 
             textureNode.InnerText = toAdd.TextureName;
             speedNode.InnerText = Convert.ToString(toAdd.Speed);
             angleNode.InnerText = Convert.ToString(toAdd.Angle);
             radiusNode.InnerText = Convert.ToString(toAdd.Radius);
             rotationNode.InnerText = Convert.ToString(toAdd.Rotation);
-            invisbleNode.InnerText = Convert.ToString(toAdd.Visible);
+            visibleNode.InnerText = Convert.ToString(toAdd.Visible);
 
             node.AppendChild(textureNode);
             node.AppendChild(speedNode);
             node.AppendChild(angleNode);
             node.AppendChild(radiusNode);
             node.AppendChild(rotationNode);
-            node.AppendChild(invisbleNode);
+            node.AppendChild(visibleNode);
 
             return node;
         }
