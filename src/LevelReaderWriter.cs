@@ -718,9 +718,9 @@ namespace SyobonAction4
 
             foreach (string s in textures)
             {
-                XmlNode nd = data.CreateElement("Texture");
-                nd.InnerText = s;
-                node.AppendChild(nd);
+                XmlNode textureNode = data.CreateElement("Texture");
+                textureNode.InnerText = s;
+                node.AppendChild(textureNode);
             }
 
             return node;
