@@ -1136,15 +1136,15 @@ namespace SyobonAction4
             {
                 XmlNodeList value = node.ChildNodes;
 
-                foreach (XmlNode node2 in value)
+                foreach (XmlNode coordinateNode in value)
                 {
-                    switch (node2.Name)
+                    switch (coordinateNode.Name)
                     {
                         case "X":
-                            toReturn.X = Convert.ToInt32(node2.InnerText);
+                            toReturn.X = Convert.ToInt32(coordinateNode.InnerText);
                             break;
                         case "Y":
-                            toReturn.Y = Convert.ToInt32(node2.InnerText);
+                            toReturn.Y = Convert.ToInt32(coordinateNode.InnerText);
                             break;
                     }
                 }
