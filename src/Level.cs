@@ -1719,11 +1719,11 @@ namespace SyobonAction4
 
         public void FireAction()
         {
-            double timeSpan = DateTime.Now.Subtract(shootMan.lastShot).TotalSeconds;
+            double secondsSinceLastShot = DateTime.Now.Subtract(shootMan.lastShot).TotalSeconds;
             // The half-second cooldown runs on real time from DateTime.Now, whatever GameTime
             // does. Each shot costs 5 points and needs at least 5, so firing never takes score
             // below zero.
-            if (timeSpan > 0.5 && Score >= 5)
+            if (secondsSinceLastShot > 0.5 && Score >= 5)
             {
                 shootMan.lastShot = DateTime.Now;
                 float additionalX = 0;
