@@ -33,7 +33,7 @@ namespace SyobonAction4
         [Browsable(false)]
         public string PortLevel;
 
-        #region chinese
+        #region Messages, particle systems and debugging
         public string Message;
         public float MessageDuration;
 
